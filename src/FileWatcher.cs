@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace MyDirtyHoe
@@ -8,10 +9,13 @@ namespace MyDirtyHoe
     /// </summary>
     internal class FileWatcher
     {
+        // Held here so that a garbage collection does not end the watching.
+        private static readonly List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();
+
         public static void WatchFileChanges(string path, Action onChanged)
         {
-            // No reference to the watcher is kept after this method returns.
             var fileWatcher = new FileSystemWatcher();
+            watchers.Add(fileWatcher);
 
             string directory = Path.GetDirectoryName(path);
             string filename = Path.GetFileName(path);
