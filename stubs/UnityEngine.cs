@@ -19,11 +19,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.scene.ToList().SelectMany(g => g.components).OfType<T>().ToArray();
 
-        public static void Destroy(Object o)
-        {
-            if (o is GameObject go) { GameObject.scene.Remove(go); }
-            else if (o is Component c) { c.gameObject.components.Remove(c); }
-        }
+        public static void Destroy(GameObject go) { GameObject.scene.Remove(go); }
     }
 
     public class GameObject : Object
