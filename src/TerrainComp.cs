@@ -61,12 +61,12 @@ namespace MyDirtyHoe
 
         private static System.Collections.Generic.List<TerrainOp> Ours()
         {
-            // The list is cached after the first call, even when it is empty because the bundle
-            // was not loaded yet, so the bundle is scanned at most once.
+            // The list is cached once the bundle has been scanned, so the bundle is scanned at most
+            // once; before the bundle is loaded nothing is cached and a later call scans it.
             if (_ours != null) { return _ours; }
-            _ours = new System.Collections.Generic.List<TerrainOp>();
             var b = MyDirtyHoeMod.dirtyhoe;
-            if (b == null) { return _ours; }
+            if (b == null) { return new System.Collections.Generic.List<TerrainOp>(); }
+            _ours = new System.Collections.Generic.List<TerrainOp>();
             foreach (var go in b.LoadAllAssets<GameObject>())
             {
                 if (go == null) { continue; }

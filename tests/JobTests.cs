@@ -306,6 +306,18 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
+        public void TerrainOps_ObjectDBBeforeTheBundle_RegistersThemOnTheNextRebuild()
+        {
+            var bundle = MyDirtyHoeMod.dirtyhoe;
+            AccessTools.Field(typeof(TerrainOpRegistry), "_ours").SetValue(null, null);
+            MyDirtyHoeMod.dirtyhoe = null;
+            try { new GameObject("_ObjectDB").AddComponent<ObjectDB>(); }
+            finally { MyDirtyHoeMod.dirtyhoe = bundle; }
+            ObjectDB.instance.UpdateRegisters();
+            Registered("mm_flatten");
+        }
+
+        [Fact]
         public void J9_PlacedRadius_ReachesTheReceivingSide()
         {
             Assert.Equal(6f, TerrainOp.Settings.Deserialize(SendFlatten(6)).m_levelRadius);
