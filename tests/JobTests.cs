@@ -115,7 +115,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J1_Start_ReadsTheCfgAndWritesItsSixSettings()
+        public void Start_ReadsTheCfgAndWritesItsSixSettings()
         {
             Assert.Equal(12f, MainConfig.pieceRadius.Value);
             var cfg = File.ReadAllText(Path.Combine(Paths.ConfigPath, "MyDirtyHoe.cfg"));
@@ -126,7 +126,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J2_Pieces_InCallOrderWithCategorySoundAndStoneCost()
+        public void Pieces_InCallOrderWithCategorySoundAndStoneCost()
         {
             var table = PieceManager.Instance.GetPieceTable("_DirtyHoePieceTable").m_pieces;
             var pieces = table.Select(p => p.GetComponent<Piece>()).ToList();
@@ -158,7 +158,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J3_Texts_EnglishAndTranslationFilesAtStartAndOnChange()
+        public void Texts_EnglishAndTranslationFilesAtStartAndOnChange()
         {
             var localization = LocalizationManager.Instance.GetLocalization();
             Assert.Equal("Smooth Terrain", localization.GetTranslations("English")["piece_hoe_smooth"]);
@@ -185,7 +185,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J4_RemoveForestry_ClearsTreesRocksAndBushesNearby()
+        public void RemoveForestry_ClearsTreesRocksAndBushesNearby()
         {
             var near = new Component[] { Spawn<TreeBase>(5, 0), Spawn<Destructible>(0, 6), Spawn<Pickable>(2, 2) };
             var stump = Spawn<Destructible>(-3, 0);
@@ -210,7 +210,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J5_RemovePieces_ClearsOwnPiecesNearby()
+        public void RemovePieces_ClearsOwnPiecesNearby()
         {
             var near = Build(4, Piece.PieceCategory.Misc, Me);
             var far = Build(30, Piece.PieceCategory.Building, Me);
@@ -234,7 +234,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J6_ScrollWheel_IsHeldBackWhilePlacing()
+        public void ScrollWheel_IsHeldBackWhilePlacing()
         {
             ZInput.mouseScrollWheel = 1;
             Player.m_localPlayer.placeMode = true;
@@ -274,7 +274,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J7_StaminaPotionSound_GoesToTheAmbientMixer()
+        public void StaminaPotionSound_GoesToTheAmbientMixer()
         {
             var source = ZNetScene.instance.GetPrefab("sfx_Potion_stamina_Start").GetComponentInChildren<AudioSource>();
             Assert.Same(AudioMan.instance.m_ambientMixer, source.outputAudioMixerGroup);
@@ -294,7 +294,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J8_TerrainOps_AreFoundByPrefabHashAndAddedOnce()
+        public void TerrainOps_AreFoundByPrefabHashAndAddedOnce()
         {
             foreach (var name in Names)
             {
@@ -318,7 +318,7 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void J9_PlacedRadius_ReachesTheReceivingSide()
+        public void PlacedRadius_ReachesTheReceivingSide()
         {
             Assert.Equal(6f, TerrainOp.Settings.Deserialize(SendFlatten(6)).m_levelRadius);
         }
