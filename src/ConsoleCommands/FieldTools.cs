@@ -104,7 +104,7 @@ namespace MyDirtyHoe.ConsoleCommands
             sPieces = sPieces.Where(p => p.m_category > 0).ToList();
             foreach (Piece piece in sPieces)
             {
-                piece.SetCreator(Game.instance.GetPlayerProfile().GetPlayerID(), ((Splatform.IUser)Splatform.PlatformManager.DistributionPlatform.LocalUser).PlatformUserID);
+                piece.SetCreator(Game.instance.GetPlayerProfile().GetPlayerID(), Splatform.PlatformManager.DistributionPlatform.LocalUser.PlatformUserID);
             }
         }
 
