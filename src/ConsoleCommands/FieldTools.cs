@@ -101,7 +101,7 @@ namespace MyDirtyHoe.ConsoleCommands
             sPieces.Clear();
             Piece.GetAllPiecesInRadius(lp.transform.position, MainConfig.pieceRadius.Value, sPieces);
             // Filtering replaces the list with a new one, and the next call clears that new list.
-            sPieces = sPieces.Where(p => p.m_category > 0).ToList();
+            sPieces = sPieces.Where(p => p.m_category > Piece.PieceCategory.Misc).ToList();
             foreach (Piece piece in sPieces)
             {
                 piece.SetCreator(Game.instance.GetPlayerProfile().GetPlayerID(), Splatform.PlatformManager.DistributionPlatform.LocalUser.PlatformUserID);
